@@ -1,0 +1,7 @@
+namespace RensaNor.App.ApiClients.Brarotix.Organization.Features.GetConfiguration.Output
+{
+    public class AuthenticationSchemas
+    {
+        public AuthSettingsAzureAd AzureAd { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("RensaNor.App.Droid.Resource", IsApplication=true)]
+
+namespace RensaNor.App.Droid
+{
+	
+	
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource
+	{
+		
+		public partial class Style
+		{
+			
+			static Style()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style()
+			{
+			}
+		}
+	}
+}
