@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using RensaNor.App.Extensions;
-using RensaNor.App.Services.AppCenter.Analytics;
 using RensaNor.App.Services.Auth.Personal;
 using RensaNor.App.Services.Navigation;
 using RensaNor.App.Services.UserContext;

@@ -33,5 +33,7 @@ namespace RensaNor.App.Fonts
         public const string Share = "\ue816";
         public const string ChevronLeft = "\ue817";
         public const string Check = "\ue818";
+        public const string Connect = MultipleUsers;
+        public const string Success = Check;
     }
 }

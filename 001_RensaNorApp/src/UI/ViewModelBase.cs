@@ -14,6 +14,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Essentials;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Page = Xamarin.Forms.Page;
+using Application = Xamarin.Forms.Application;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace RensaNor.App.UI
 {

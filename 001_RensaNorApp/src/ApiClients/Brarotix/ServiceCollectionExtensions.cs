@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Microsoft.Extensions.DependencyInjection;
 using RensaNor.App.ApiClients.HttpMessageHandlers;
-using RensaNor.App.Services;
 
 namespace RensaNor.App.ApiClients.Brarotix
 {

@@ -10,7 +10,7 @@ using RensaNor.App.Services.Auth.Organization;
 using RensaNor.App.UI.Events.DataModel;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
-using AppResources = RensaNor.App.Resources.AppResources;
+using AppResources = RensaNor.App.AppResources;
 
 namespace RensaNor.App.Services.Session
 {

@@ -10,16 +10,16 @@ namespace RensaNor.App.UI.Views
     public partial class AnimatedFrameView : ContentView
     {
         public static readonly BindableProperty MessageProperty = BindableProperty.Create(
-            nameof(ActivityView.Message),
-            typeof(string), typeof(ActivityView),
+            nameof(Message),
+            typeof(string), typeof(AnimatedFrameView),
             defaultValue: string.Empty,
             BindingMode.OneWay,
             validateValue: null,
             propertyChanged: null);
 
         public static readonly BindableProperty VisibleProperty = BindableProperty.Create(
-            nameof(ActivityView.Visible),
-            typeof(bool), typeof(ActivityView),
+            nameof(Visible),
+            typeof(bool), typeof(AnimatedFrameView),
             defaultValue: false,
             BindingMode.OneWay,
             validateValue: null,

@@ -32,7 +32,8 @@ namespace RensaNor.App.Services.Auth.Organization
         Unknown             = 0,
         Success             = 1,
         Canceled            = 2,
-        AccessDenied        = 3
+        AccessDenied        = 3,
+        Failed              = 4
     }
     
     public enum AuthenticationType

@@ -9,7 +9,6 @@ using RensaNor.App.Exceptions;
 using RensaNor.App.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Constants = RensaNor.App.Constants.Constants;
 
 namespace RensaNor.App.Services.Auth.Personal
 {
@@ -62,7 +61,7 @@ namespace RensaNor.App.Services.Auth.Personal
                     TimeToLive = response.TimeToLive
                 };
             }
-            catch (HttpResponseException ex) when (ex.StatusCode == System.Net.HttpStatusCode.UnprocessableEntity)
+            catch (HttpResponseException ex) when (ex.StatusCode == (System.Net.HttpStatusCode)422)
             {
                 // A 422 from the verify call is reported as an under-age user rather than as an
                 // error.
@@ -94,7 +93,7 @@ namespace RensaNor.App.Services.Auth.Personal
         {
             // The redirect sends the user back to this app through the auth callback URL once
             // BankID finishes.
-            var url = $"https://app.bankid.com/?autostarttoken={autostartToken}&redirect={Constants.AuthCallbackUrl}";
+            var url = $"https://app.bankid.com/?autostarttoken={autostartToken}&redirect={Constants.Constants.AuthCallbackUrl}";
 
             // iOS opens the link through the system launcher; every other platform opens it in the
             // browser.

@@ -19,7 +19,7 @@ namespace RensaNor.App.UI.ReadyToUse.NewAppInfo
 		{
 			InitializeComponent();
 			// Registered as transient, so each popup gets its own model.
-			var model = Startup.ServiceProvider.GetService<NewAppInfoPopupModel>();
+			var model = Xamarin.Forms.Xaml.IServiceProviderExtensions.GetService<NewAppInfoPopupModel>(Startup.ServiceProvider);
 			BindingContext = model;
 			IsAnimationEnabled = false;
 			// The user can leave only through OK, so the clear-and-register flow always runs.

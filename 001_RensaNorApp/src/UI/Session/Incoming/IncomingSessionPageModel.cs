@@ -227,11 +227,11 @@ namespace RensaNor.App.UI.Session.Incoming
 
                     await _brarotixApiClient.Identification.Reply(
                         sessionCode: SessionContext.Code,
-                        authData: authData);
+                        authHeaderData: authData);
                     
                     ReIdentificationSucceeded();
                 }
-                else if (result.Status == SignInStatus.Fail)
+                else if (result.Status == SignInStatus.Failed)
                 {
                     await CurrentPage.DisplayErrorAlert(AppResources.ErrorSignInFailed);
                 }
@@ -287,12 +287,12 @@ namespace RensaNor.App.UI.Session.Incoming
                     SessionContext.Me.Init(e.Name, false);
 
                     var authData = new AuthHeaderData(
-                        basicAuth: PersonalAuthService.AuthHeader,
-                        referenceId: e.ReferenceId);
+                        authHeader: PersonalAuthService.AuthHeader,
+                        reference: e.ReferenceId);
 
                     await _brarotixApiClient.Identification.Reply(
                         sessionCode: SessionContext.Code,
-                        authData: authData);
+                        authHeaderData: authData);
                     
                     ReIdentificationSucceeded();
                 }

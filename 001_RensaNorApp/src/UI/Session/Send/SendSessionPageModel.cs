@@ -8,14 +8,12 @@ using RensaNor.App.ApiClients.Brarotix.Identification.Features.Send.Input;
 using RensaNor.App.DataModels;
 using RensaNor.App.Exceptions;
 using RensaNor.App.Extensions;
-using RensaNor.App.Services;
 using RensaNor.App.Services.Auth.Organization;
 using RensaNor.App.Services.Auth.Personal;
 using RensaNor.App.Services.Navigation;
 using RensaNor.App.Services.Session;
 using RensaNor.App.Services.Toggles;
 using RensaNor.App.Services.UserContext;
-using RensaNor.App.UI.Session.Verify;
 using RensaNor.App.Utils;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -246,20 +244,14 @@ namespace RensaNor.App.UI.Session.Send
 
                 var authHeaderData = GetAuthHeaderData();
                 
-                var response = await _brarotixApiClient.Identification.Send(new SendRequest
-                {
-                    ReceiverPhoneNumber = SessionContext.Counterpart.PhoneNumber!,
-                    RequiredInformation = SessionContext.Counterpart.RequiredInformation,
-                    Password = SessionContext.Me.Password,
-                    PushDelayInMilliseconds = (int?)pushDelay?.TotalMilliseconds
-                }, authHeaderData);
+                var response = await _brarotixApiClient.Identification.Send(SessionContext.Counterpart.PhoneNumber, pushDelay, authHeaderData, SessionContext.Me.PartnerOrganizationId);
 
                 // AlreadySent counts as success, so re-sending an existing request still records
                 // the new expiry and starts the countdown.
                 if (response.Status == SendStatus.Success || response.Status == SendStatus.AlreadySent)
                 {
                     IdentificationSent = true;
-                    SessionContext.ExpiresAt = response.ExpiresAt;
+                    SessionContext.SetExpiresAt(response.ExpiresIn);
                     
                     DoPropertyChanged();
                     

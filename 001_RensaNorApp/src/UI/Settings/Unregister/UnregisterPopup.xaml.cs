@@ -1,6 +1,5 @@
 using Microsoft.AppCenter.Analytics;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 

@@ -11,5 +11,6 @@ namespace RensaNor.App.ApiClients.Brarotix.Identification.Features.Send.Input
         /// Null when the server sends no expiry.
         /// </summary>
         public TimeSpan? ExpiresIn { get; set; }
+        public SendStatus Status { get; set; }
     }
 }

@@ -1,0 +1,13 @@
+namespace RensaNor.App.ApiClients.Brarotix.Identification.Features.Send.Input
+{
+    public enum SendStatus
+    {
+        Success,
+        AlreadySent,
+        NeedToIdentify,
+        PushRateLimited,
+        IpRateLimited,
+        InvalidNumber,
+        InsufficientTwoFactorBalance
+    }
+}

@@ -1,0 +1,6 @@
+namespace RensaNor.App.Services.Auth.Personal
+{
+    public interface IBankIdAuthProvider : IPersonalAuthProvider
+    {
+    }
+}
