@@ -5,9 +5,11 @@ using Microsoft.Extensions.Logging;
 using RensaNor.App.Extensions;
 using RensaNor.App.Services.Auth.Personal;
 using RensaNor.App.Services.Navigation;
+using RensaNor.App.Services.Session;
 using RensaNor.App.Services.UserContext;
 using RensaNor.App.Styles;
 using RensaNor.App.UI.ReadyToUse;
+using RensaNor.App.UI.Session.Incoming;
 using RensaNor.App.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -40,6 +42,36 @@ namespace RensaNor.App
             // Subscribed after the first SetTheme so later system theme changes swap resources
             // too.
             RequestedThemeChanged += App_RequestedThemeChanged;
+
+            // The platform's push service hands each push over as PushRecieved with its data.
+            MessagingCenter.Subscribe<PushRecieved, PushData>(this, nameof(PushRecieved), (sender, pushData) =>
+                Device.BeginInvokeOnMainThread(async () => await HandlePush(pushData)));
+        }
+
+        private async Task HandlePush(PushData pushData)
+        {
+            var sessionContext = Startup.ServiceProvider.GetService<ISessionContext>();
+            var navigationService = Startup.ServiceProvider.GetService<INavigationService>();
+
+            if (pushData.Type == PushType.Identification)
+            {
+                if (navigationService.AllowIncomingSession())
+                {
+                    // IncomingSessionPage loads the counterpart by this code.
+                    sessionContext.Clear(pushData.Code);
+                    await navigationService.PushAsync(new IncomingSessionPage());
+                }
+            }
+            else if (pushData.Code == sessionContext.Code && pushData.Type == PushType.IdentificationOpened)
+            {
+                sessionContext.Counterpart.HasSeenIdentification = true;
+                MessagingCenter.Send(new IdentificationOpenedMessage(), nameof(IdentificationOpenedMessage));
+            }
+            else if (pushData.Code == sessionContext.Code && pushData.Type == PushType.IdentificationReply)
+            {
+                sessionContext.Counterpart.SetFromPushData(pushData);
+                MessagingCenter.Send(new IdentificationRepliedMessage(), nameof(IdentificationRepliedMessage));
+            }
         }
 
         private void App_RequestedThemeChanged(object sender, AppThemeChangedEventArgs e)
