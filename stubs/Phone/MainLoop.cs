@@ -1,0 +1,168 @@
+// Stand-in of the phone: the main thread of an Android app (a looper with its
+// SynchronizationContext) and the Xamarin.Forms platform services an Android head provides.
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Phone;
+
+/// <summary>
+/// One thread that runs everything posted to it, in order, as the UI thread of a phone.
+/// </summary>
+public sealed class MainLoop : SynchronizationContext
+{
+    private readonly BlockingCollection<Action> _queue = new();
+    private readonly Thread _thread;
+
+    public MainLoop()
+    {
+        _thread = new Thread(Run) { IsBackground = true, Name = "main" };
+        _thread.Start();
+    }
+
+    public bool IsMainThread => Thread.CurrentThread == _thread;
+
+    public override void Post(SendOrPostCallback d, object state) => _queue.Add(() => d(state));
+
+    public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
+
+    public void Invoke(Action action) => Invoke(() => { action(); return 0; });
+
+    /// <summary>
+    /// Runs the function on the main thread and waits for it.
+    /// </summary>
+    public T Invoke<T>(Func<T> function)
+    {
+        if (IsMainThread)
+        {
+            return function();
+        }
+
+        var done = new TaskCompletionSource<T>();
+        _queue.Add(() =>
+        {
+            try { done.SetResult(function()); }
+            catch (Exception e) { done.SetException(e); }
+        });
+        return done.Task.GetAwaiter().GetResult();
+    }
+
+    private void Run()
+    {
+        SetSynchronizationContext(this);
+        foreach (var action in _queue.GetConsumingEnumerable())
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                // An Android app would crash here; the stand-in reports it and goes on.
+                Console.WriteLine("!! unhandled " + e);
+            }
+        }
+    }
+}
+
+public sealed class PlatformServices : IPlatformServices
+{
+    private readonly MainLoop _loop;
+    private readonly Func<OSAppTheme> _theme;
+    private readonly Action<Uri> _openUri;
+    private readonly HashSet<Timer> _timers = new();
+
+    public PlatformServices(MainLoop loop, Func<OSAppTheme> theme, Action<Uri> openUri)
+    {
+        _loop = loop;
+        _theme = theme;
+        _openUri = openUri;
+    }
+
+    public bool IsInvokeRequired => !_loop.IsMainThread;
+    public OSAppTheme RequestedTheme => _theme();
+    public string RuntimePlatform => Device.Android;
+
+    public void BeginInvokeOnMainThread(Action action) => _loop.Post(_ => action(), null);
+
+    public Ticker CreateTicker() => new PhoneTicker(_loop);
+
+    public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+    public string GetHash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input)));
+
+    public string GetMD5Hash(string input) => GetHash(input);
+
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        NamedSize.Micro => 10,
+        NamedSize.Small or NamedSize.Caption => 12,
+        NamedSize.Medium or NamedSize.Subtitle => 16,
+        NamedSize.Large or NamedSize.Title => 22,
+        NamedSize.Header => 24,
+        _ => 14
+    };
+
+    public Color GetNamedColor(string name) => Color.Default;
+
+    public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
+
+    public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+
+    public void OpenUriAction(Uri uri) => _openUri(uri);
+
+    /// <summary>
+    /// Calls back on the main thread after each interval for as long as the callback returns true.
+    /// </summary>
+    public void StartTimer(TimeSpan interval, Func<bool> callback)
+    {
+        Timer timer = null;
+        timer = new Timer(_ => _loop.Post(_ =>
+        {
+            if (callback())
+            {
+                timer.Change(interval, Timeout.InfiniteTimeSpan);
+            }
+            else
+            {
+                lock (_timers) _timers.Remove(timer);
+                timer.Dispose();
+            }
+        }, null));
+        lock (_timers) _timers.Add(timer);
+        timer.Change(interval, Timeout.InfiniteTimeSpan);
+    }
+
+    public void QuitApplication() => Environment.Exit(0);
+
+    public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new(new Size(100, 40));
+}
+
+/// <summary>
+/// Drives Forms animations from the main thread, about sixty times a second.
+/// </summary>
+public sealed class PhoneTicker : Ticker
+{
+    private readonly MainLoop _loop;
+    private Timer _timer;
+
+    public PhoneTicker(MainLoop loop) => _loop = loop;
+
+    protected override void EnableTimer() => _timer = new Timer(_ => _loop.Post(_ => SendSignals(), null), null, 0, 16);
+
+    protected override void DisableTimer()
+    {
+        _timer?.Dispose();
+        _timer = null;
+    }
+}
+
+public sealed class PhoneDeviceInfo : DeviceInfo
+{
+    public override Size PixelScreenSize => new(1080, 2340);
+    public override Size ScaledScreenSize => new(1080 / ScalingFactor, 2340 / ScalingFactor);
+    public override double ScalingFactor => 2.75;
+}
