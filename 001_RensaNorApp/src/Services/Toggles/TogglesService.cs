@@ -36,9 +36,9 @@ namespace RensaNor.App.Services.Toggles
             try
             {
                 var value = await _brarotixApiClient.TogglesApiClient.GetToggle(toggleName);
-                // Add throws if two concurrent calls both miss the cache for the same name; that
-                // exception is caught below and the call returns false.
-                _toggleCache.Add(toggleName, value.Enabled);
+                // Two concurrent calls can both miss the cache for the same name; the later answer
+                // replaces the earlier one.
+                _toggleCache[toggleName] = value.Enabled;
                 return value.Enabled;
             }
             catch (Exception ex)

@@ -251,13 +251,11 @@ namespace RensaNor.App.UI.Session.Send
                 if (response.Status == SendStatus.Success || response.Status == SendStatus.AlreadySent)
                 {
                     IdentificationSent = true;
+                    // The code names this session in the pushes that tell it was opened and answered.
+                    SessionContext.Code = response.Code;
                     SessionContext.SetExpiresAt(response.ExpiresIn);
                     
                     DoPropertyChanged();
-                    
-                    // The pop is not awaited, so the countdown starts without waiting for the
-                    // navigation to finish.
-                    _ = _navigationService.PopAsync(false);
                     
                     StartReplyCountDown();
                 }
@@ -312,8 +310,6 @@ namespace RensaNor.App.UI.Session.Send
                 IdentificationSent = true;
                     
                 DoPropertyChanged();
-                    
-                _ = _navigationService.PopAsync(false);
             }
             catch (Exception e)
             {
