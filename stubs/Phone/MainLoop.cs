@@ -71,13 +71,15 @@ public sealed class MainLoop : SynchronizationContext
 public sealed class PlatformServices : IPlatformServices
 {
     private readonly MainLoop _loop;
+    private readonly string _folder;
     private readonly Func<OSAppTheme> _theme;
     private readonly Action<Uri> _openUri;
     private readonly HashSet<Timer> _timers = new();
 
-    public PlatformServices(MainLoop loop, Func<OSAppTheme> theme, Action<Uri> openUri)
+    public PlatformServices(MainLoop loop, string folder, Func<OSAppTheme> theme, Action<Uri> openUri)
     {
         _loop = loop;
+        _folder = folder;
         _theme = theme;
         _openUri = openUri;
     }
@@ -110,7 +112,7 @@ public sealed class PlatformServices : IPlatformServices
 
     public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
 
-    public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+    public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage(_folder);
 
     public void OpenUriAction(Uri uri) => _openUri(uri);
 
@@ -139,6 +141,25 @@ public sealed class PlatformServices : IPlatformServices
     public void QuitApplication() => Environment.Exit(0);
 
     public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new(new Size(100, 40));
+}
+
+/// <summary>
+/// The app's own storage (Forms keeps its image cache there), a folder of the device.
+/// </summary>
+public sealed class AppStorage : IIsolatedStorageFile
+{
+    private readonly string _root;
+
+    public AppStorage(string root) => _root = root;
+
+    private string Full(string path) => Path.Combine(_root, path);
+
+    public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+    public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+    public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+    public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+    public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(Full(path), mode, access));
+    public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
 }
 
 /// <summary>

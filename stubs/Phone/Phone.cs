@@ -91,7 +91,7 @@ public sealed class Phone : IPlatformActions, INativeHttpClientService, IConfigu
         Platform.Init(_folder, this);
         Loop.Invoke(() =>
         {
-            Device.PlatformServices = new PlatformServices(Loop, () => Theme, uri => OpenAsync(uri.ToString()));
+            Device.PlatformServices = new PlatformServices(Loop, _folder, () => Theme, uri => OpenAsync(uri.ToString()));
             Device.Info = new PhoneDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(this);

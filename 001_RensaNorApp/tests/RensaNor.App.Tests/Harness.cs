@@ -116,7 +116,7 @@ public sealed class PhoneProcess : IDisposable
     }
 
     /// <summary>
-    /// Uses the numbered item of the last screen whose line holds the text.
+    /// Uses the numbered item of the screen shown now whose line holds the text.
     /// </summary>
     public void Tap(string text) => Assert.Equal(string.Empty, Run($"tap {Number(text)}"));
 
@@ -124,6 +124,7 @@ public sealed class PhoneProcess : IDisposable
 
     private int Number(string text)
     {
+        Run("show");
         var match = Regex.Match(Screen, @"^\[(\d+)\] [^\n]*" + Regex.Escape(text), RegexOptions.Multiline);
         Assert.True(match.Success, $"no item '{text}' on\n{Screen}");
         return int.Parse(match.Groups[1].Value);
@@ -185,5 +186,30 @@ public static class Steps
         phone.Tap("Next");
         phone.Wait("== popup ConsentPopup");
         phone.Tap("I agree");
+    }
+
+    /// <summary>
+    /// Connects the organization with the code from the server stand-in's seed, from a new
+    /// device, signing in with the profile's work account.
+    /// </summary>
+    public static void ConnectOrganization(PhoneProcess phone, string code)
+    {
+        phone.Wait("Get started");
+        phone.Tap("Get started");
+        phone.Wait("== RegisterPage");
+        phone.Tap("Organization");
+        phone.Type("Enter organization code", code);
+        phone.Tap("Next");
+    }
+
+    /// <summary>
+    /// Starts an identification from the ready page with the option of the select popup.
+    /// </summary>
+    public static void Identify(PhoneProcess phone, string option)
+    {
+        phone.Wait("tap Identify yourself");
+        phone.Tap("tap Identify yourself");
+        phone.Wait("== popup SelectAuthPopup");
+        phone.Tap(option);
     }
 }
