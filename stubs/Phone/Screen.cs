@@ -109,7 +109,7 @@ public sealed class Screen
                 Add("button", Clean(button.Text) ?? CommandName(button.Command, button), button, ((IButtonController)button).SendClicked, enabled: enabled);
                 return;
             case Entry entry:
-                var entryText = Clean(entry.Placeholder) ?? CommandName(null, entry);
+                var entryText = Clean(entry.Placeholder) ?? BindingPath(entry, Entry.TextProperty) ?? "entry";
                 if (!string.IsNullOrEmpty(entry.Text)) entryText += " = " + entry.Text;
                 Add("entry", entryText, entry, null, text => entry.Text = text, enabled);
                 return;
@@ -219,7 +219,16 @@ public sealed class Screen
             if (property != null) return property.Name;
         }
 
-        return element is Entry ? "entry" : "tap";
+        return "tap";
+    }
+
+    /// <summary>
+    /// Names an entry without placeholder by the path its text is bound to.
+    /// </summary>
+    private static string BindingPath(BindableObject bindable, BindableProperty property)
+    {
+        var context = typeof(BindableObject).GetMethod("GetContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.Invoke(bindable, new object[] { property });
+        return (context?.GetType().GetField("Binding")?.GetValue(context) as Binding)?.Path;
     }
 
     /// <summary>
