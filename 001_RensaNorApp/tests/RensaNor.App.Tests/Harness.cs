@@ -1,9 +1,14 @@
 using System.Diagnostics;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Net.Http.Json;
 using Brarotix;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json;
+using RensaNor.App.ApiClients.Brarotix;
+using RensaNor.App.DataModels;
+using RensaNor.App.Services.HttpHelper;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -211,5 +216,33 @@ public static class Steps
         phone.Tap("tap Identify yourself");
         phone.Wait("== popup SelectAuthPopup");
         phone.Tap(option);
+    }
+}
+
+/// <summary>
+/// The app's own API clients, used as other people's devices use them.
+/// </summary>
+public static class Api
+{
+    static Api()
+    {
+        // The clients ask Forms which platform they run on.
+        Device.PlatformServices = new Phone.PlatformServices(new Phone.MainLoop(), Path.GetTempPath(), () => OSAppTheme.Light, _ => { });
+    }
+
+    public static IBrarotixApiClient Client(Server server) =>
+        new BrarotixApiClient(new HttpClient { BaseAddress = new Uri(server.Url) }, new HttpHelper());
+
+    /// <summary>
+    /// Registers the number with the code of its SMS, as a device does, and returns its basic auth.
+    /// </summary>
+    public static async Task<AuthHeaderData> Register(Server server, string number)
+    {
+        var client = Client(server);
+        var token = await client.PhoneNumber.CreateVerification(number);
+        var sms = await new HttpClient().GetFromJsonAsync<List<string>>(server.Url + "/stub/sms/" + number);
+        await client.PhoneNumber.VerifyOtp(number, Regex.Match(sms.Last(), @"\d{6}").Value, token);
+        var user = await client.User.RegisterUserWithSms(number, "device-" + number, token);
+        return AuthHeaderData.ForBasicAuth(user.Token);
     }
 }
