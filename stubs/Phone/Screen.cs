@@ -78,7 +78,8 @@ public sealed class Screen
                 Walk(popupPage, false, true);
                 break;
             case Page page:
-                _text.AppendLine("== " + page.GetType().Name);
+                // The page's background colour stands for the colours a screen shows.
+                _text.AppendLine("== " + page.GetType().Name + (page.BackgroundColor.IsDefault ? string.Empty : " " + page.BackgroundColor.ToHex()));
                 Walk(page, false, true);
                 break;
         }

@@ -123,9 +123,25 @@ public sealed class PhoneProcess : IDisposable
     /// <summary>
     /// Uses the numbered item of the screen shown now whose line holds the text.
     /// </summary>
-    public void Tap(string text) => Assert.Equal(string.Empty, Run($"tap {Number(text)}"));
+    public void Tap(string text) => Use(text, "tap {0}");
 
-    public void Type(string text, string value) => Assert.Equal(string.Empty, Run($"type {Number(text)} {value}"));
+    public void Type(string text, string value) => Use(text, "type {0} " + value);
+
+    /// <summary>
+    /// Uses the item once it is enabled, as a user waits while the page is busy.
+    /// </summary>
+    private void Use(string text, string command)
+    {
+        var output = string.Empty;
+        for (var i = 0; i < 100; i++)
+        {
+            output = Run(string.Format(command, Number(text)));
+            if (!output.Contains("is disabled")) break;
+            Thread.Sleep(100);
+        }
+
+        Assert.Equal(string.Empty, output);
+    }
 
     private int Number(string text)
     {
