@@ -34,7 +34,7 @@ public class AppTests
         Assert.Contains("== SettingsPage #FFDFF2F7", light);
         Assert.DoesNotContain("#FFDFF2F7", dark);
 
-        Assert.Contains(">> browser https://www.brarotix.se", phone.Events);
+        Assert.Contains(">> browser https://vendor-homepage.example", phone.Events);
         var masked = phone.SimNumber.Substring(0, 3) + "***" + phone.SimNumber.Substring(6);
         phone.Logged($"EVENT PageAppearing_EnterCodePage UserId=");
         phone.Logged($"Phonenumber={masked} Version=1.0.1");

@@ -37,7 +37,7 @@ public class SettingsTests
         phone.Wait("== popup UnregisterPopup");
         phone.Tap("Yes, unregister");
         phone.Wait("== RegisterPage");
-        Assert.Contains(">> browser https://www.brarotix.se", phone.Events);
+        Assert.Contains(">> browser https://vendor-homepage.example", phone.Events);
     }
 
     [Fact]
