@@ -20,4 +20,6 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     Console.Write("> ");
 }
 
+// Lets what the main thread is doing (such as writing preferences) finish before the phone is off.
+phone.Loop.Invoke(() => { });
 return 0;

@@ -124,7 +124,7 @@ public sealed class Screen
 
         if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } viewTap && !inTap)
         {
-            var text = string.Join(" / ", Labels(view).Select(TextOf).Where(t => t != null));
+            var text = LabelsText(view);
             Add("tap", text.Length > 0 ? text : TapName(viewTap, view), viewTap, () => viewTap.SendTapped(view), enabled: enabled);
             inTap = true;
         }
@@ -154,7 +154,7 @@ public sealed class Screen
                 var view = TemplatedView(item, itemsView.ItemTemplate, itemsView);
                 if (itemsView is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
                 {
-                    var text = string.Join(" / ", Labels(view).Select(TextOf).Where(t => t != null));
+                    var text = LabelsText(view);
                     Add("tap", text, item, () => selectable.SelectedItem = item, enabled: enabled);
                     Walk(view, true, enabled);
                 }
@@ -186,6 +186,11 @@ public sealed class Screen
             return created;
         });
     }
+
+    /// <summary>
+    /// The text of a tappable view: its visible labels, in order.
+    /// </summary>
+    private static string LabelsText(Element element) => string.Join(" / ", Labels(element).Select(TextOf).Where(t => t != null));
 
     private static IEnumerable<Label> Labels(Element element)
     {
