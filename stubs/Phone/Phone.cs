@@ -37,7 +37,7 @@ public sealed class ContactCard
 
 public sealed class Profile
 {
-    public string SimNumber { get; set; } = "07" + Random.Shared.Next(0, 100_000_000).ToString("D8");
+    public string SimNumber { get; set; } = "070" + Random.Shared.Next(0, 10_000_000).ToString("D7");
     public string OwnerFirstName { get; set; } = "Alex";
     public string OwnerLastName { get; set; } = "Svensson";
     public string BankIdAnswer { get; set; } = "sign";
@@ -386,6 +386,6 @@ public sealed class Phone : IPlatformActions, INativeHttpClientService, IConfigu
             File.WriteAllText(path, JsonConvert.SerializeObject(defaults, Formatting.Indented, new JsonSerializerSettings { ContractResolver = camelCase }));
         }
 
-        return JsonConvert.DeserializeObject<T>(File.ReadAllText(path));
+        return JsonConvert.DeserializeObject<T>(File.ReadAllText(path), new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
     }
 }
