@@ -30,6 +30,8 @@ public class HistoryTests
         await Api.Client(_server).Identification.Send(phone.SimNumber, null, await Api.Register(_server, other), null);
         phone.Wait("== IncomingSessionPage");
         phone.Tap("BackCommand");
+        // Until it is opened from history, the ready page counts it as unread.
+        Assert.True(ShowsUnread(phone, true));
 
         phone.Wait("tap History");
         phone.Tap("tap History");
@@ -49,5 +51,23 @@ public class HistoryTests
         phone.Wait("== EventsPage");
         phone.Tap("tap " + firstSent.ToFormattedPhone());
         Assert.Contains("Identification sent to", phone.Wait("== SendSessionPage"));
+        phone.Tap("BackCommand");
+        phone.Wait("== EventsPage");
+        phone.Tap("BackCommand");
+        Assert.True(ShowsUnread(phone, false));
+    }
+
+    /// <summary>
+    /// The ready page asks for the count when it appears, so the badge follows a moment later.
+    /// </summary>
+    private static bool ShowsUnread(PhoneProcess phone, bool expected)
+    {
+        for (var i = 0; i < 50; i++)
+        {
+            if (phone.Run("show").Contains("== ReadyToUsePage") && phone.Screen.Contains("sent and received\n    1\n") == expected) return true;
+            Thread.Sleep(100);
+        }
+
+        return false;
     }
 }
