@@ -27,8 +27,8 @@ public class ReceiveTests
         receiver.Wait("== popup SelectAuthPopup");
         receiver.Tap("BankID");
         receiver.Wait("Your identification back");
-        var answered = sender.Wait("Identification back from");
-        Assert.Contains("Robin Lund", answered);
+        var answered = sender.Wait("Robin Lund");
+        Assert.Contains("Identification back from", answered);
     }
 
     [Fact]
