@@ -29,7 +29,7 @@ namespace FenriVel.Extensions
             url += key + "=" + HttpUtility.UrlEncode(value);
 
             // update original one
-            httpRequestMessage.RequestUri = new System.Uri(url, UriKind.Relative);
+            httpRequestMessage.RequestUri = new System.Uri(url, UriKind.RelativeOrAbsolute);
         }
     }
 }
