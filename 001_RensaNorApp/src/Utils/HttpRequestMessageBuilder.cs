@@ -126,8 +126,14 @@ namespace RensaNor.App.Utils
             Action<HttpRequestMessageBuilder> @else)
         {
             // The predicate is evaluated only when BuildRequest runs, so it can see state that
-            // changes later.
-            return Configure(_ => (predicate() ? @if : @else)(this));
+            // changes later. The chosen branch records its steps on a builder of its own, which
+            // then acts on the request.
+            return Configure(request =>
+            {
+                var branch = new HttpRequestMessageBuilder();
+                (predicate() ? @if : @else)(branch);
+                branch.BuildRequest(request);
+            });
         }
 
         /// <summary>

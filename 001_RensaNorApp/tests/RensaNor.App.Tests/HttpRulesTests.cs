@@ -63,9 +63,10 @@ public sealed class HttpRulesTests : IDisposable
     [Theory]
     [InlineData("/api/x", "/api/x?k=a+b%26c%3d%2f")]
     [InlineData("/api/x?a=1", "/api/x?a=1&k=a+b%26c%3d%2f")]
+    [InlineData("http://brarotix.test/api/x", "http://brarotix.test/api/x?k=a+b%26c%3d%2f")]
     public void A_query_parameter_is_appended_with_its_value_encoded(string uri, string expected)
     {
-        var request = new HttpRequestMessage(HttpMethod.Get, new Uri(uri, UriKind.Relative));
+        var request = new HttpRequestMessage(HttpMethod.Get, new Uri(uri, UriKind.RelativeOrAbsolute));
         request.AddQueryParam("k", "a b&c=/");
         Assert.Equal(expected, request.RequestUri.OriginalString);
     }
@@ -87,19 +88,19 @@ public sealed class HttpRulesTests : IDisposable
     [Fact]
     public void If_decides_when_added_and_IfElse_each_time_a_request_is_built()
     {
-        var taken = new List<string>();
         var condition = false;
         var builder = new HttpRequestMessageBuilder()
-            .If(() => condition, _ => taken.Add("if"))
-            .IfElse(() => condition, _ => taken.Add("ifelse: if"), _ => taken.Add("ifelse: else"));
-        Assert.Empty(taken);
+            .If(() => condition, b => b.AddHeader("if", "1"))
+            .IfElse(() => condition, b => b.AddHeader("ifelse", "if"), b => b.AddHeader("ifelse", "else"));
 
         condition = true;
-        builder.CreateRequest();
+        var first = builder.CreateRequest();
         condition = false;
-        builder.CreateRequest();
+        var second = builder.CreateRequest();
 
-        Assert.Equal(new[] { "ifelse: if", "ifelse: else" }, taken);
+        Assert.False(first.Headers.Contains("if"));
+        Assert.Equal("if", first.Headers.GetValues("ifelse").Single());
+        Assert.Equal("else", second.Headers.GetValues("ifelse").Single());
     }
 
     [Theory]
