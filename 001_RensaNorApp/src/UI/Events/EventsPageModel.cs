@@ -139,8 +139,7 @@ namespace RensaNor.App.UI.Events
 					_sessionContext.Counterpart.SetFromEventData(eventData, false);
 					_sessionContext.Me.SetFromEventData(eventData, true);
 					
-					// Reply is not null-checked here, so an outgoing event with no reply throws.
-					if (eventData.Reply.IsSessionCodeUsed)
+					if (eventData.Reply?.IsSessionCodeUsed == true)
 					{
 						_sessionContext.Code = AppResources.IdentificationCode;
 						_sessionContext.IsManualCode = true;
