@@ -42,6 +42,7 @@ namespace RensaNor.App.UI.ReadyToUse
         public Observable<bool> PrivateIdentificationEnabled { get; set; } = new Observable<bool>(true);
         public Observable<int> UnreadIdentifications { get; private set; } = new Observable<int>();
         private bool _updateTimerIsRunning;
+        private bool _sessionCheckIsRunning;
 
         public Command EventsCommand { get; set; }
         public Command UpdateCommand { get; set; }
@@ -187,8 +188,8 @@ namespace RensaNor.App.UI.ReadyToUse
                 
                 if (CurrentPage == _navigationService.CurrentPage && App.IsInForeground && !IsNotificationsEnabled)
                 {
-                    // Ticks are skipped while busy, during a sign-in or a navigation, so checks
-                    // never overlap. The timer itself keeps going.
+                    // Ticks are skipped while busy, during a sign-in or a navigation, and a check
+                    // still running is not started again. The timer itself keeps going.
                     if (!IsBusy)
                     {
                         // The check shows alerts and pushes pages, so it is sent to the main
@@ -266,6 +267,14 @@ namespace RensaNor.App.UI.ReadyToUse
         
         private async Task CheckForExistingSession()
         {
+            // A check still waiting for the server is not started again, so a slow answer cannot
+            // open the incoming page twice.
+            if (_sessionCheckIsRunning)
+            {
+                return;
+            }
+
+            _sessionCheckIsRunning = true;
             try
             {
                 var header = AuthHeaderData.ForBasicAuth(await UserContext.GetBasicToken());
@@ -304,6 +313,7 @@ namespace RensaNor.App.UI.ReadyToUse
             finally
             {
                 IsBusy.Value = false;
+                _sessionCheckIsRunning = false;
             }
         }
 
