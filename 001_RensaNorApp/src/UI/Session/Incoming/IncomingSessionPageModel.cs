@@ -355,7 +355,7 @@ namespace RensaNor.App.UI.Session.Incoming
             {
                 if (_pageClosed == false)
                 {
-                    ClosePage().Wait();
+                    Device.BeginInvokeOnMainThread(async () => await ClosePage());
                 }
 
                 return false;
