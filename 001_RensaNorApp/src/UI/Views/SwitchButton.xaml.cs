@@ -137,7 +137,7 @@ namespace RensaNor.App.UI.Views
         
         /// <summary>
         /// This keeps the visuals in step when IsOn is set from outside, such as by a binding or
-        /// code. The Select methods also set IsOn, so they can run re-entrantly through here.
+        /// code. A tap that changes IsOn only sets it, and the buttons are restyled through here.
         /// </summary>
         protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
@@ -158,7 +158,14 @@ namespace RensaNor.App.UI.Views
 
         void SelectLeftButton()
         {
-            IsOn = true;
+            if (!IsOn)
+            {
+                // Setting IsOn comes back here through OnPropertyChanged, which restyles and runs
+                // the command once.
+                IsOn = true;
+                return;
+            }
+
             // Assigning colours directly sets local values on the frames and labels instead of
             // going through the XAML bindings.
             leftFrame.BackgroundColor = SelectedColor;
@@ -174,7 +181,13 @@ namespace RensaNor.App.UI.Views
 
         void SelectRightButton()
         {
-            IsOn = false;
+            if (IsOn)
+            {
+                // As in SelectLeftButton, the change comes back here.
+                IsOn = false;
+                return;
+            }
+
             leftFrame.BackgroundColor = UnselectedColor;
             leftLabel.TextColor = UnselectedTextColor;
             rightFrame.BackgroundColor = SelectedColor;
