@@ -33,7 +33,7 @@ namespace RensaNor.App.Utils
         }
 
         /// <summary>
-        /// Only a true value pushed back is passed on, as true to every source. Anything else
+        /// Only a true value pushed back is passed on, as false to every source. Anything else
         /// returns null, so no source is updated.
         /// </summary>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
@@ -42,7 +42,7 @@ namespace RensaNor.App.Utils
                 && !targetTypes.Any(t => !t.IsAssignableFrom(typeof(bool))))
             {
                 if(result)
-                    return targetTypes.Select(t => (object)true).ToArray();
+                    return targetTypes.Select(t => (object)false).ToArray();
             }
 
             return null;

@@ -81,15 +81,15 @@ namespace RensaNor.App.Services.Logging
                     logData.Add("ExceptionMessage", exception.GetBaseException().Message);
                 }
 
-                if (logLevel != LogLevel.Error)
+                if (logLevel < LogLevel.Error)
                 {
                     Analytics.TrackEvent(title, logData);
                 }
                 else
                 {
                     Analytics.TrackEvent(title, logData);
-                    // Errors are sent both as an event and as an error report; an Error log
-                    // without an exception passes a null exception.
+                    // Errors and critical failures are sent both as an event and as an error
+                    // report; such a log without an exception passes a null exception.
                     Crashes.TrackError(exception, logData);
                 }
             }

@@ -45,7 +45,8 @@ namespace RensaNor.App.Services.Logging
                 logger.Value.Options = options;
             }
 
-            _optionsReloadToken = _options.OnChange(ReloadLoggerOptions);
+            // Registered once; the listener stays for later changes.
+            _optionsReloadToken ??= _options.OnChange(ReloadLoggerOptions);
         }
 
         public ILogger CreateLogger(string name)

@@ -287,7 +287,7 @@ namespace RensaNor.App.UI.Session.Send
                             break;
                         
                         default:
-                            _logger.LogError("Failed to send identification request. Received unknown send status", JsonConvert.SerializeObject(response));
+                            _logger.LogError("Failed to send identification request. Received unknown send status: {Response}", JsonConvert.SerializeObject(response));
                             await CurrentPage.DisplayErrorAlert(AppResources.ErrorOther);
                             break;
                     }
