@@ -126,7 +126,7 @@ namespace RensaNor.App.UI.Register
                 // A null result means the code matched no organization. A known organization that
                 // offers no Azure AD scheme gets a different alert, because only Azure AD sign-in
                 // is handled here.
-                var authSettings = await _brarotixApiClient.Organization.GetConfiguratioon(OrganizationIdentifier);
+                var authSettings = await _brarotixApiClient.Organization.GetConfiguration(OrganizationIdentifier);
                 if (authSettings == null)
                 {
                     await CurrentPage.DisplayAlert(AppResources.NoResult, AppResources.OrganizationNotFound, AppResources.Close);

@@ -8,6 +8,6 @@ namespace RensaNor.App.ApiClients.Brarotix.Organization
     /// </summary>
     public interface IOrganizationApiClient
     {
-        Task<AuthSettings> GetConfiguratioon(string identifier);
+        Task<AuthSettings> GetConfiguration(string identifier);
     }
 }

@@ -15,7 +15,7 @@ namespace RensaNor.App.ApiClients.Brarotix.Organization
         public OrganizationApiClient(HttpClient httpClient, IHttpHelper httpHelper)
             : base(httpClient, httpHelper) { }
 
-        public Task<AuthSettings> GetConfiguratioon(string identifier)
+        public Task<AuthSettings> GetConfiguration(string identifier)
         {
             var request = new HttpRequestMessageBuilder()
                 .Method(HttpMethod.Get)

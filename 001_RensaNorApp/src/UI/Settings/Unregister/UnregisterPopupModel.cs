@@ -81,7 +81,7 @@ namespace RensaNor.App.UI.Settings.Unregister
             await _navigationService.PushAsync(new RegisterPage(true));
         }
 
-        private string GetIdeomName()
+        private string GetIdiomName()
         {
             // Every idiom other than phone, desktop included, is shown as a tablet.
             return Device.Idiom == TargetIdiom.Phone
@@ -93,6 +93,6 @@ namespace RensaNor.App.UI.Settings.Unregister
         /// Format arguments are the phone number, then the idiom name.
         /// </summary>
         public string MoreInfo
-            => string.Format(AppResources.UnregisterMoreInfo, _userContext.PhoneNumber, GetIdeomName());
+            => string.Format(AppResources.UnregisterMoreInfo, _userContext.PhoneNumber, GetIdiomName());
     }
 }
