@@ -44,8 +44,7 @@ namespace RensaNor.App.Services.HttpHelper
         public async Task<T> GetContent<T>(HttpContent content)
         {
             var result = await content.ReadAsStringAsync();
-            var content1 = JsonConvert.DeserializeObject<T>(result, _serializerSettings);
-            return content1;
+            return JsonConvert.DeserializeObject<T>(result, _serializerSettings);
         }
 
         /// <summary>
