@@ -174,7 +174,7 @@ public class Identification
                 }
                 else
                 {
-                    return new FontImageSource() { FontFamily = "LANNETRAIconFont", Glyph = "\uE80A", Color = Utils.ResourceHelper.GetResource<Color>("LANNETRAPrimaryDarkBlue") };
+                    return new FontImageSource() { FontFamily = "LANNETRAIconFont", Glyph = Fonts.LANNETRAIconFontCodes.Profile, Color = Utils.ResourceHelper.GetResource<Color>("LANNETRAPrimaryDarkBlue") };
                 }
 			}
 		}

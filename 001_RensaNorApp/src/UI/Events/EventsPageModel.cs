@@ -17,7 +17,6 @@ using RensaNor.App.UI.Events.DataModel;
 using RensaNor.App.UI.Session.Incoming;
 using RensaNor.App.UI.Session.Send;
 using Xamarin.Forms;
-using DataModel_EventData = RensaNor.App.UI.Events.DataModel.EventData;
 
 namespace RensaNor.App.UI.Events
 {
@@ -28,7 +27,7 @@ namespace RensaNor.App.UI.Events
 	public class EventsPageModel :
 		ViewModelBase
 	{
-		public DataModel_EventData SelectedEvent { get; set; }
+		public DataModel.EventData SelectedEvent { get; set; }
 		public ObservableCollection<EventDataGroup> EventDataGroups { get; set; } = new ObservableCollection<EventDataGroup>();
 		/// <summary>
 		/// Every page fetched so far, kept flat so the year groups can be rebuilt from all of them
@@ -111,7 +110,7 @@ namespace RensaNor.App.UI.Events
 			{
 				// Marks as read before restoring the session; if the call fails it is only logged,
 				// and Opened is still set locally, so the row stops highlighting anyway.
-				if (!eventData.IsOpened && eventData.Direction == 0)
+				if (!eventData.IsOpened && eventData.Direction == Direction.Received)
 				{
 					await MarkEventAsOpened(eventData.Id);
 					eventData.Opened = DateTimeOffset.Now;
@@ -124,7 +123,7 @@ namespace RensaNor.App.UI.Events
 				_sessionContext.Me.Init(_personalAuthService.Session.UserName, false);
 				_sessionContext.Me.PhoneNumber = _userContext.PhoneNumber;
 
-				if (eventData.Direction == 0) // Initiated outside app
+				if (eventData.Direction == Direction.Received) // Initiated outside app
 				{
 					_sessionContext.Counterpart.SetFromEventData(eventData, true);
 					if (eventData.Reply?.Replied.HasValue == true) // We have seen it before

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using RensaNor.App.Fonts;
 
 namespace RensaNor.App.UI.Events.DataModel
 {
@@ -37,8 +38,8 @@ namespace RensaNor.App.UI.Events.DataModel
         /// <summary>
         /// Throws if the app resources lack "Sent" or "NotSent".
         /// </summary>
-        public Xamarin.Forms.Color DirectionColor => (Xamarin.Forms.Color)(Direction == 1 ? Xamarin.Forms.Application.Current.Resources["Sent"] : Xamarin.Forms.Application.Current.Resources["NotSent"]);
-        public string DirectionIcon => Direction == 1 ? "\ue80d" : "\ue81e";
+        public Xamarin.Forms.Color DirectionColor => (Xamarin.Forms.Color)(Direction == DataModel.Direction.Sent ? Xamarin.Forms.Application.Current.Resources["Sent"] : Xamarin.Forms.Application.Current.Resources["NotSent"]);
+        public string DirectionIcon => Direction == DataModel.Direction.Sent ? LANNETRAIconFontCodes.Outgoing : LANNETRAIconFontCodes.Incomming;
 
         /// <summary>
         /// Year in local time, so an event near New Year may fall in a different group than its UTC
@@ -48,12 +49,12 @@ namespace RensaNor.App.UI.Events.DataModel
         public string CreatedAsString => Created.ToLocalTime().ToString("d MMM HH:mm");
 
         public bool IsOpened => Opened != null;
-        public bool IsSender => Direction == 1;
-        public bool IsReceiver => Direction == 0;
+        public bool IsSender => Direction == DataModel.Direction.Sent;
+        public bool IsReceiver => Direction == DataModel.Direction.Received;
         /// <summary>
         /// Only unread incoming events are highlighted; sent ones never are.
         /// </summary>
-        public bool ShowAsHighlighted => Direction == 0 && !IsOpened;
+        public bool ShowAsHighlighted => Direction == DataModel.Direction.Received && !IsOpened;
         public bool HasReplied => Reply?.Replied != null;
 
         // INotifyPropertyChanged
