@@ -388,16 +388,16 @@ namespace RensaNor.App.UI.ReadyToUse
 
                 // The private-to-private option is offered only when the toggle is on and the user
                 // is registered privately.
-                var profileToken = (await _togglesService.IsToggleEnabled("usePrivateToPrivate") && UserContext.IsRegisteredPrivate);
-                var authMethod = await _navigationService.ShowPopupAsync<SelectAuthenticationResult>(new SelectAuthPopup(true, profileToken));
+                var includePrivateOptions = (await _togglesService.IsToggleEnabled("usePrivateToPrivate") && UserContext.IsRegisteredPrivate);
+                var selection = await _navigationService.ShowPopupAsync<SelectAuthenticationResult>(new SelectAuthPopup(true, includePrivateOptions));
                 
                 // A null result means the popup was dismissed without a choice.
-                if (authMethod == null || authMethod.AuthenticationMethod == AuthMethod.Undefined)
+                if (selection == null || selection.AuthenticationMethod == AuthMethod.Undefined)
                 {
                     return;
                 }
 
-                if (authMethod.IsPersonal)
+                if (selection.IsPersonal)
                 {
                     // The daily limit is checked before an external authentication is started.
                     if (UserContext.DailyPrivateIdentificationCountReached)
@@ -406,7 +406,7 @@ namespace RensaNor.App.UI.ReadyToUse
                         return;
                     }
 
-                    PersonalAuthService.PersonalAuthMethod = authMethod.AuthenticationMethod;
+                    PersonalAuthService.PersonalAuthMethod = selection.AuthenticationMethod;
 
                     // The result arrives later through an event. The handler is attached only when
                     // authentication actually started, and it detaches itself on the first
@@ -418,7 +418,7 @@ namespace RensaNor.App.UI.ReadyToUse
                 }
                 else
                 {
-                    var signInResult = await _organizationAuthService.SignInAsync(authMethod.SelectedOrganization);
+                    var signInResult = await _organizationAuthService.SignInAsync(selection.SelectedOrganization);
 
                     if (signInResult.Status == SignInStatus.Success)
                     {
@@ -436,7 +436,7 @@ namespace RensaNor.App.UI.ReadyToUse
                     }
                 }
                 
-                _logger.LogCustomInfo("IdentificationCreated", authMethod.IsPersonal ? "Private" : "Organization");
+                _logger.LogCustomInfo("IdentificationCreated", selection.IsPersonal ? "Private" : "Organization");
             }
             catch (Exception err)
             {
